@@ -1,0 +1,7 @@
+using System;
+
+namespace EasySocket.Object
+{
+    public enum userType { User, Group }
+
+}

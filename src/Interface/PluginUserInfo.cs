@@ -1,0 +1,9 @@
+namespace EasySocket.Interface
+{
+	public class PluginUserInfo
+	{
+		public string[] UserName;
+		public string[] Pasword;
+		public string[] Flag;
+	}
+}
