@@ -172,7 +172,7 @@ namespace EasySocket
 				// Loop until the user goes away
 				while (true)
 				{
-					Socket.Receive(Buffer);
+					if (Socket.Receive(Buffer)==0) throw new SocketException((int)SocketError.ConnectionReset);
 					MessageFormat MsgReceived=new MessageFormat();
 					if (MsgReceived.MessageParser(Buffer,true))
 					{

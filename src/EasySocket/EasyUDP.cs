@@ -144,7 +144,9 @@ namespace EasySocket
                     {
 
                         this.Port = i;
-                        UDP = new UdpClient(this.Port);
+                        UDP = new UdpClient();
+                        UDP.ExclusiveAddressUse = true;
+                        UDP.Client.Bind(new IPEndPoint(IPAddress.Any, this.Port));
                         ok = true;
                         break;
 
@@ -285,7 +287,7 @@ namespace EasySocket
             {
                 if (i == flag - 1)
                 {
-                    dataBytes = f.FormatTalk(udpMessage.SendTo, udpMessage.SendBy, Key, f.GetBytes(MsgBuffer, i * maxsize, yushu), Size, i, true);
+                    dataBytes = f.FormatTalk(udpMessage.SendTo, udpMessage.SendBy, Key, f.GetBytes(MsgBuffer, i * maxsize, yushu > 0 ? yushu : maxsize), Size, i, true);
                 }
                 else
                 {
@@ -345,7 +347,7 @@ namespace EasySocket
                     int i = int.Parse(flags[j]);
                     if (i == flag - 1)
                     {
-                        dataBytes = f.FormatTalk(udpMessage.SendTo, udpMessage.SendBy, key, f.GetBytes(MsgBuffer, i * maxsize, yushu), Size, i, true);
+                        dataBytes = f.FormatTalk(udpMessage.SendTo, udpMessage.SendBy, key, f.GetBytes(MsgBuffer, i * maxsize, yushu > 0 ? yushu : maxsize), Size, i, true);
                     }
                     else
                     {
@@ -400,6 +402,7 @@ namespace EasySocket
                             message.TalkMessage.Port = iep.Port.ToString();
                             message.TalkMessage.Agreement = TalkEnum.NETAgreement.UDP;
 
+                            lock (UDPmessageList)
                             if (!UDPmessageList.ContainsKey(message.TalkMessage.SendBy))
                             {
                                 UDPmessage udpMessage = new UDPmessage();
@@ -435,6 +438,16 @@ namespace EasySocket
 
                         }
                         OnUDPRequestChanne(udpMessage1);
+                        break;
+                    case TalkEnum.MessageType.回复UDP地址:
+                        string[] temp3 = message.Message.Split('|');
+                        UDPmessage udpMessage3 = new UDPmessage();
+                        udpMessage3.SendBy = temp3[0];
+                        udpMessage3.SendTo = temp3[1];
+                        udpMessage3.IpAdderss = iep.Address.ToString();
+                        udpMessage3.UDPPort = iep.Port.ToString();
+                        udpMessage3.message = message.Message;
+                        OnAnswersUDPaddress(udpMessage3);
                         break;
                     case TalkEnum.MessageType.心跳:
                         UDPmessage udpMessage2 = new UDPmessage();

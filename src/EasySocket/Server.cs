@@ -165,7 +165,7 @@ namespace EasySocket
                         content += e.IpAdderss+"|";
                         content += e.UDPPort;
                         MessageFormat mf = new MessageFormat();
-                        byte[] buff=EasySocket.MessageFormat.EncryptDES(mf.Format("RCU", "", content), "CHANGEME");
+                        byte[] buff=EasySocket.MessageFormat.EncryptDES(mf.Format("RCU", "", content), "KEY_HERE");
                         clients.Send(buff);
                     }
                 }
