@@ -172,7 +172,12 @@ namespace EasySocket
 				// Loop until the user goes away
 				while (true)
 				{
-					if (Socket.Receive(Buffer)==0) throw new SocketException((int)SocketError.ConnectionReset);
+					int Received=0,Count;
+					do	//按帧头长度收完整一帧
+					{
+						if ((Count=Socket.Receive(Buffer,Received,Buffer.Length-Received,SocketFlags.None))==0) throw new SocketException((int)SocketError.ConnectionReset);
+						Received+=Count;
+					} while (Received<BitConverter.ToInt32(Buffer,0)+4 && Received<Buffer.Length);
 					MessageFormat MsgReceived=new MessageFormat();
 					if (MsgReceived.MessageParser(Buffer,true))
 					{

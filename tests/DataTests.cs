@@ -12,10 +12,7 @@ namespace EasySocket.Tests
         [Fact]
         public void ListsSaveAndLoad()
         {
-            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-            string previous = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = folder;
-            try
+            Host.InTempFolder(() =>
             {
                 Groups groups = new Groups();
                 Group group = new Group();
@@ -41,12 +38,7 @@ namespace EasySocket.Tests
                 servers.Add(info);
                 Assert.True(servers.Save());
                 Assert.Equal(9000, ServerInfoList.Load()["main"].Port);
-            }
-            finally
-            {
-                Environment.CurrentDirectory = previous;
-                Directory.Delete(folder, true);
-            }
+            });
         }
 
         [Fact]

@@ -1,6 +1,8 @@
+using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
@@ -64,6 +66,23 @@ namespace EasySocket.Tests
             Assert.Equal(MessageTips.连接成功, client.Connect());
             clients.Add(client);
             return client;
+        }
+
+        /// <summary>在临时文件夹中运行：数据文件名是相对当前文件夹的</summary>
+        public static void InTempFolder(Action body)
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string previous = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                body();
+            }
+            finally
+            {
+                Environment.CurrentDirectory = previous;
+                Directory.Delete(folder, true);
+            }
         }
 
         /// <summary>登录并等到服务器把该用户登记在线</summary>

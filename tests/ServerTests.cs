@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
@@ -45,10 +44,7 @@ namespace EasySocket.Tests
         [Fact]
         public void RegisterAccountSavesUser()
         {
-            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-            string previous = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = folder;
-            try
+            Host.InTempFolder(() =>
             {
                 Server server = Host.Start();
                 EasyClient client = Host.Connect(server);
@@ -57,12 +53,7 @@ namespace EasySocket.Tests
                 Assert.True(Server.AllUsers.Contains("dave"));
                 Assert.Equal("pw", Users.Load()["dave"].Pasword);
                 server.Stop(NETAgreement.TCP);
-            }
-            finally
-            {
-                Environment.CurrentDirectory = previous;
-                Directory.Delete(folder, true);
-            }
+            });
         }
 
         [Fact]

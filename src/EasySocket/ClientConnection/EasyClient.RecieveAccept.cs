@@ -25,7 +25,12 @@ namespace EasySocket
                     byte[] recieveBuffer = new byte[maxBufferSize];
                     try
                     {
-                        _nws.Read(recieveBuffer, 0, recieveBuffer.Length);
+                        int received = 0, count;
+                        do //按帧头长度读完整一帧
+                        {
+                            count = _nws.Read(recieveBuffer, received, recieveBuffer.Length - received);
+                            received += count;
+                        } while (count > 0 && received < BitConverter.ToInt32(recieveBuffer, 0) + 4 && received < recieveBuffer.Length);
                     }
                     catch
                     {
