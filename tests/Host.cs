@@ -93,6 +93,15 @@ namespace EasySocket.Tests
             Assert.True(SpinWait.SpinUntil(() => Server.RuntimeLoginUsers.Contains(name), 5000));
             return client;
         }
+
+        /// <summary>开始侦听，收集该客户端收到的聊天消息</summary>
+        public static Events ListenForTalk(EasyClient client)
+        {
+            Events events = new Events();
+            client.TalkMessage += (s, e) => events.Add(e);
+            client.StartListen();
+            return events;
+        }
     }
 
     /// <summary>

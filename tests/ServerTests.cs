@@ -94,10 +94,7 @@ namespace EasySocket.Tests
         {
             Server server = Host.Start(Host.User("alice"), Host.User("bob"));
             EasyClient alice = Host.Login(server, "alice");
-            EasyClient bob = Host.Login(server, "bob");
-            Events events = new Events();
-            bob.TalkMessage += (s, e) => events.Add(e);
-            bob.StartListen();
+            Events events = Host.ListenForTalk(Host.Login(server, "bob"));
 
             Assert.Equal(ErrorType.服务器转发, alice.SendMessage("bob", "alice", "你好"));
             TalkMessageEventArgs talk = events.Next<TalkMessageEventArgs>();
@@ -111,10 +108,7 @@ namespace EasySocket.Tests
         {
             Server server = Host.Start(Host.User("alice"), Host.User("bob"));
             EasyClient alice = Host.Login(server, "alice");
-            EasyClient bob = Host.Login(server, "bob");
-            Events events = new Events();
-            bob.TalkMessage += (s, e) => events.Add(e);
-            bob.StartListen();
+            Events events = Host.ListenForTalk(Host.Login(server, "bob"));
 
             Random random = new Random(2);
             string text = new string(Enumerable.Range(0, 40000).Select(i => (char)random.Next(0x4E00, 0x9FFF)).ToArray());
@@ -136,9 +130,7 @@ namespace EasySocket.Tests
             Assert.True(SpinWait.SpinUntil(() => Server.RuntimeData.Contains("bob"), 5000));
 
             EasyClient bob = Host.Login(server, "bob");
-            Events events = new Events();
-            bob.TalkMessage += (s, e) => events.Add(e);
-            bob.StartListen();
+            Events events = Host.ListenForTalk(bob);
             bob.Send(new MessageFormat().GetOfflineMessage("bob", "pw"));
             Assert.Equal("留言", events.Next<TalkMessageEventArgs>().Message);
             server.Stop(NETAgreement.TCP);
