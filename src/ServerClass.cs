@@ -173,11 +173,11 @@ namespace EasySocket
 				while (true)
 				{
 					int Received=0,Count;
-					do	//按帧头长度收完整一帧
+					do	//先收4字节帧头，再只收该帧的其余部分
 					{
-						if ((Count=Socket.Receive(Buffer,Received,Buffer.Length-Received,SocketFlags.None))==0) throw new SocketException((int)SocketError.ConnectionReset);
+						if ((Count=Socket.Receive(Buffer,Received,(Received<4?4:Math.Min(BitConverter.ToInt32(Buffer,0)+4,Buffer.Length))-Received,SocketFlags.None))==0) throw new SocketException((int)SocketError.ConnectionReset);
 						Received+=Count;
-					} while (Received<BitConverter.ToInt32(Buffer,0)+4 && Received<Buffer.Length);
+					} while (Received<4 || Received<Math.Min(BitConverter.ToInt32(Buffer,0)+4,Buffer.Length));
 					MessageFormat MsgReceived=new MessageFormat();
 					if (MsgReceived.MessageParser(Buffer,true))
 					{

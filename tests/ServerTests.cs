@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -100,6 +101,10 @@ namespace EasySocket.Tests
             TalkMessageEventArgs talk = events.Next<TalkMessageEventArgs>();
             Assert.Equal("你好", talk.Message);
             Assert.Equal("alice", talk.SendBy);
+
+            //连发的几帧也要逐帧收到
+            for (int i = 1; i <= 5; i++) alice.SendMessage("bob", "alice", "连发 " + i);
+            for (int i = 1; i <= 5; i++) Assert.Equal("连发 " + i, events.Next<TalkMessageEventArgs>().Message);
             server.Stop(NETAgreement.TCP);
         }
 
@@ -126,14 +131,32 @@ namespace EasySocket.Tests
         public void OfflineMessageAfterLogin()
         {
             Server server = Host.Start(Host.User("alice"), Host.User("bob"));
-            Host.Login(server, "alice").SendMessage("bob", "alice", "留言");
-            Assert.True(SpinWait.SpinUntil(() => Server.RuntimeData.Contains("bob"), 5000));
+            EasyClient alice = Host.Login(server, "alice");
+            string[] messages = { "留言 1", "留言 2", "留言 3" };
+            foreach (string message in messages) alice.SendMessage("bob", "alice", message);
+            Assert.True(SpinWait.SpinUntil(() => Server.RuntimeData.Contains("bob") && Server.RuntimeData["bob"].Objs.Count == 3, 5000));
 
             EasyClient bob = Host.Login(server, "bob");
             Events events = Host.ListenForTalk(bob);
             bob.Send(new MessageFormat().GetOfflineMessage("bob", "pw"));
-            Assert.Equal("留言", events.Next<TalkMessageEventArgs>().Message);
+            string[] received = messages.Select(m => events.Next<TalkMessageEventArgs>().Message).OrderBy(m => m).ToArray();
+            Assert.Equal(messages, received);
             server.Stop(NETAgreement.TCP);
+        }
+
+        [Fact]
+        public void ListeningClientHearsClosedConnection()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            EasyClient client = new EasyClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 65535);
+            Assert.Equal(MessageTips.连接成功, client.Connect());
+            Events errors = new Events();
+            client.ConnectError += (s, message) => errors.Add(message);
+            client.StartListen();
+            listener.AcceptSocket().Close();
+            Assert.Equal("连接意外中断，请检查网络是否通畅。", errors.Next<string>());
+            listener.Stop();
         }
 
         [Fact]

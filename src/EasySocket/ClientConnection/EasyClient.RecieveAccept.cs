@@ -26,11 +26,12 @@ namespace EasySocket
                     try
                     {
                         int received = 0, count;
-                        do //按帧头长度读完整一帧
+                        lock (_nws) //可能有多个侦听线程，一帧只由一个线程读
+                        do //先读4字节帧头，再只读该帧的其余部分
                         {
-                            count = _nws.Read(recieveBuffer, received, recieveBuffer.Length - received);
+                            if ((count = _nws.Read(recieveBuffer, received, (received < 4 ? 4 : Math.Min(BitConverter.ToInt32(recieveBuffer, 0) + 4, recieveBuffer.Length)) - received)) == 0) throw new SocketException((int)SocketError.ConnectionReset);
                             received += count;
-                        } while (count > 0 && received < BitConverter.ToInt32(recieveBuffer, 0) + 4 && received < recieveBuffer.Length);
+                        } while (received < 4 || received < Math.Min(BitConverter.ToInt32(recieveBuffer, 0) + 4, recieveBuffer.Length));
                     }
                     catch
                     {

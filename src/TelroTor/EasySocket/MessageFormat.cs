@@ -368,7 +368,7 @@ namespace EasySocket
             int BufSize = BitConverter.ToInt32(new byte[] { Buffer[0], Buffer[1], Buffer[2], Buffer[3] }, 0);
             if (BufSize == 0)
                 return false;
-            byte[] tmp = GetBytes(Buffer, 0, BufSize + 50);
+            byte[] tmp = GetBytes(Buffer, 0, BufSize + 4);
             byte[] DecryptBuf = DecryptDES(GetBytes(Buffer, 4, BufSize), "KEY_HERE");
             if (DecryptBuf == null) return false;
             BufSize = DecryptBuf.Length;
