@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using EasySocket.Base;
 using EasySocket.Object;
@@ -72,6 +73,12 @@ namespace EasySocket.Tests
                 Assert.Equal(new object[] { "bob", "alice", "留言" }, new object[] { copy.SendTo, copy.SendBy, copy.Objs[0] });
             }
             File.Delete(file);
+
+            //远端传来的流只还原本库的数据类，别的类型不还原
+            MemoryStream foreign = new MemoryStream();
+            new BinaryFormatter().Serialize(foreign, new Version(1, 2));
+            Assert.Null(item.UnSerializable(foreign));
+            Assert.Null(new User().UnSerialization(foreign.ToArray()));
         }
 
         [Fact]
@@ -84,6 +91,7 @@ namespace EasySocket.Tests
             Assert.Equal(frame.Length - 4, BitConverter.ToInt32(frame, 0));
             Assert.Equal(data, MessageFormat.DecryptDES(new MessageFormat().GetBytes(frame, 4, frame.Length - 4), "KEY_HERE"));
             Assert.False(new MessageFormat().MessageParser(new byte[64], false));
+            Assert.False(new MessageFormat().MessageParser(MessageFormat.EncryptDES(new byte[16], "OTHERKEY"), false));
         }
     }
 }

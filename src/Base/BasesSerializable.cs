@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -57,6 +59,7 @@ namespace EasySocket.Base
 				using (FileStream FStream=new FileStream(FileName,FileMode.Open))
 				{
 					IFormatter serializer=new BinaryFormatter();
+					serializer.Binder=new BasesBinder();
 					FStream.Position=0;
 					return serializer.Deserialize(FStream);
 				}
@@ -97,6 +100,7 @@ namespace EasySocket.Base
 			try
 			{
 				IFormatter serializer=new BinaryFormatter();
+				serializer.Binder=new BasesBinder();
 				Mstream.Position=0;
 				return serializer.Deserialize(Mstream);
 			}
@@ -121,6 +125,30 @@ namespace EasySocket.Base
 			{
 				return null;
 			}
+		}
+	}
+
+	/// <summary>
+	/// 反序列化时只还原本库的数据类及其所用的集合，其他类型一律拒绝
+	/// </summary>
+	public class BasesBinder:SerializationBinder
+	{
+		public override Type BindToType(string assemblyName,string typeName)
+		{
+			Type type=Type.GetType(typeName+", "+assemblyName);
+			if (!IsAllowed(type))
+			{
+				throw new SerializationException("不允许反序列化的类型: "+typeName);
+			}
+			return type;
+		}
+
+		private static bool IsAllowed(Type type)
+		{
+			if (type==null) return false;
+			if (type.IsArray) return IsAllowed(type.GetElementType());
+			if (type.IsGenericType && type.GetGenericTypeDefinition()==typeof(List<>)) return IsAllowed(type.GetGenericArguments()[0]);
+			return type.Assembly==typeof(BasesBinder).Assembly || type.IsPrimitive || type==typeof(string) || type==typeof(ArrayList);
 		}
 	}
 }

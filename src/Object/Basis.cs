@@ -44,6 +44,7 @@ namespace EasySocket.Object
 				MemoryStream ms=new MemoryStream();
 				ms.Write(Buff,0,Buff.Length);
 				IFormatter serializer=new BinaryFormatter();
+				serializer.Binder=new EasySocket.Base.BasesBinder();
 				ms.Position=0;
 				return (object)(serializer.Deserialize(ms));
 			}

@@ -77,7 +77,7 @@ namespace EasySocket.Object
         public bool Add(Group item)
         {
             if (item == null) return false;
-            if (!Contains(item.Display))
+            if (!Contains(item.Name))
             {
                 list.Add(item);
                 return true;
@@ -88,7 +88,7 @@ namespace EasySocket.Object
         {
             foreach (Group item in list)
             {
-                if (item.Display == Key)
+                if (item.Name == Key)
                 {
                     return true;
                 }
@@ -99,7 +99,7 @@ namespace EasySocket.Object
         {
             foreach (Group item in list)
             {
-                if (item.Display == Key)
+                if (item.Name == Key)
                 {
                     list.Remove(item);
                     return true;

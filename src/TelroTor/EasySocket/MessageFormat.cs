@@ -50,7 +50,8 @@ namespace EasySocket
                 DeflateStream decomstream = new DeflateStream(ms, CompressionMode.Decompress);
                 decomstream.Flush();
                 byte[] buf = new byte[size];
-                int DeSize = decomstream.Read(buf, 0, size);
+                int DeSize = 0, n;
+                while (DeSize < size && (n = decomstream.Read(buf, DeSize, size - DeSize)) > 0) DeSize += n;
                 decomstream.Close();
                 return buf;
             }
@@ -147,7 +148,7 @@ namespace EasySocket
             }
             catch
             {
-                return decryptString;
+                return null;
             }
         }
 
@@ -173,7 +174,7 @@ namespace EasySocket
                 return mStream.ToArray();
             }
             catch (Exception)
-            { return decryptBuffer; }
+            { return null; }
         }
         #endregion
         #endregion
@@ -830,9 +831,9 @@ namespace EasySocket
             byte[] TalkMsgBuf = new byte[6 + 40 + 40 + 40 + 4 + 4 +
                 message.Length + 10];
             System.Text.Encoding.Unicode.GetBytes("TLK").CopyTo(TalkMsgBuf, 0);//指令头
-            System.Text.Encoding.Unicode.GetBytes(SendTo).CopyTo(TalkMsgBuf, 6);//消息发送目标
-            System.Text.Encoding.Unicode.GetBytes(SendBy).CopyTo(TalkMsgBuf, 6 + 40);//消息发送源
-            System.Text.Encoding.Unicode.GetBytes(Key).CopyTo(TalkMsgBuf, 6 + 40 + 40);//发送的校验码
+            System.Text.Encoding.Unicode.GetBytes(SendTo, 0, Math.Min(SendTo.Length, 20), TalkMsgBuf, 6);//消息发送目标
+            System.Text.Encoding.Unicode.GetBytes(SendBy, 0, Math.Min(SendBy.Length, 20), TalkMsgBuf, 6 + 40);//消息发送源
+            System.Text.Encoding.Unicode.GetBytes(Key, 0, Math.Min(Key.Length, 20), TalkMsgBuf, 6 + 40 + 40);//发送的校验码
             System.BitConverter.GetBytes(CompressSize).CopyTo(TalkMsgBuf, 6 + 40 * 3);
             //原始消息压缩前的大小，用于解压缩
             System.BitConverter.GetBytes(Index).CopyTo(TalkMsgBuf, 6 + 40 * 3 + 4);
@@ -943,7 +944,7 @@ namespace EasySocket
         {
             byte[] HeartbeatBuf = new byte[6 + 40 + 10];
             System.Text.Encoding.Unicode.GetBytes("_HE").CopyTo(HeartbeatBuf, 0);
-            System.Text.Encoding.Unicode.GetBytes(UserName).CopyTo(HeartbeatBuf, 6);
+            System.Text.Encoding.Unicode.GetBytes(UserName, 0, Math.Min(UserName.Length, 20), HeartbeatBuf, 6);
             System.Text.Encoding.Unicode.GetBytes("<EOF>").CopyTo(HeartbeatBuf, 6 + 40);
             return EncryptDES(HeartbeatBuf, "KEY_HERE");
         }
@@ -960,8 +961,8 @@ namespace EasySocket
             byte[] EndBuf = new byte[6 + 40 * 2 + 4 + 10];
             System.Text.Encoding.Unicode.GetBytes("END").CopyTo(EndBuf, 0);
             System.BitConverter.GetBytes(Count).CopyTo(EndBuf, 6);
-            System.Text.Encoding.Unicode.GetBytes(Key).CopyTo(EndBuf, 6 + 4);
-            System.Text.Encoding.Unicode.GetBytes(SendBy).CopyTo(EndBuf, 6 + 40 + 4);
+            System.Text.Encoding.Unicode.GetBytes(Key, 0, Math.Min(Key.Length, 20), EndBuf, 6 + 4);
+            System.Text.Encoding.Unicode.GetBytes(SendBy, 0, Math.Min(SendBy.Length, 20), EndBuf, 6 + 40 + 4);
             System.Text.Encoding.Unicode.GetBytes("<EOF>").CopyTo(EndBuf, 6 + 40 * 2 + 4);
             return EncryptDES(EndBuf, "KEY_HERE");
         }
