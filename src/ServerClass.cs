@@ -178,6 +178,8 @@ namespace EasySocket
 						if ((Count=Socket.Receive(Buffer,Received,(Received<4?4:Math.Min(BitConverter.ToInt32(Buffer,0)+4,Buffer.Length))-Received,SocketFlags.None))==0) throw new SocketException((int)SocketError.ConnectionReset);
 						Received+=Count;
 					} while (Received<4 || Received<Math.Min(BitConverter.ToInt32(Buffer,0)+4,Buffer.Length));
+					for (int Rest=BitConverter.ToInt32(Buffer,0)+4-Received;Rest>0;Rest-=Count)	//超出缓冲区的帧尾读出丢弃，不当作下一帧
+						if ((Count=Socket.Receive(new byte[Math.Min(Rest,Buffer.Length)]))==0) throw new SocketException((int)SocketError.ConnectionReset);
 					MessageFormat MsgReceived=new MessageFormat();
 					if (MsgReceived.MessageParser(Buffer,true))
 					{
@@ -266,6 +268,7 @@ namespace EasySocket
 		{
 
 			MessageFormat LoginReplyMsg;
+			string LastUser=User,LastPasword=Pasword;	//登录被拒时恢复，不让声称的用户名留在连接上
 			switch (AuthenticationLoginMessage())
 			{
 				case AnswersLoginMessage.错误的数据格式:
@@ -285,6 +288,8 @@ namespace EasySocket
 					{
 						return true;
 					}
+					User=LastUser;
+					Pasword=LastPasword;
 					return false;
 				default:return false;
 			}
@@ -394,6 +399,10 @@ namespace EasySocket
 
 			string[] SIdList=message.Split('|');
 			if (SIdList.Length!=2)
+			{
+				return false;
+			}
+			if (Server.AllUsers[SIdList[0]]==null || Server.AllUsers[SIdList[0]].Pasword!=SIdList[1])
 			{
 				return false;
 			}

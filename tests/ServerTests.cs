@@ -31,6 +31,10 @@ namespace EasySocket.Tests
             Host.Login(server, "alice");
             Assert.Equal(LoginAuthentication.该帐号已经登录, client.Login("alice", "pw", "8000"));
             Assert.Equal(LoginAuthentication.连接意外中断, new EasyClient("127.0.0.1", server.Port, 65535).Login("alice", "pw", "8000"));
+            //被拒的登录不留在连接上：拿不到该用户的列表
+            EasyClient guesser = Host.Connect(server);
+            Assert.Equal(LoginAuthentication.密码错误, guesser.Login("alice", "wrong", "8000"));
+            Assert.Null(guesser.GetUsers());
             server.Stop(NETAgreement.TCP);
         }
 
@@ -77,16 +81,22 @@ namespace EasySocket.Tests
                 work.TalkGroups.Add(names[2]);
                 Server.Works.Add(work);
             }
+            Random random = new Random(3);
+            string display = new string(Enumerable.Range(0, 150000).Select(i => (char)random.Next(0x4E00, 0x9FFF)).ToArray());
+            Server.AllUsers["f199"].Display = display; //回复跨多个TCP段
             EasyClient alice = Host.Login(server, "alice");
 
             Users users = alice.GetUsers();
             Assert.Equal(203, users.Count);
-            Assert.NotNull(users["f199"]);
+            Assert.Equal(display, users["f199"].Display);
             Assert.NotNull(users["carol"]);
             Assert.Equal("dev", alice.GetGroups()[0].Name);
             Works works = alice.GetWorks();
             Assert.Equal(new[] { "mine", "ours" }, Enumerable.Range(0, works.Count).Select(i => works[i].Name));
             Assert.Null(Host.Login(server, "bob").GetGroups());
+            Server.UserMappings["ghost"] = "g";
+            Assert.Null(Server.GetUsers("ghost"));
+            Server.UserMappings.Remove("ghost");
             server.Stop(NETAgreement.TCP);
         }
 
@@ -135,12 +145,27 @@ namespace EasySocket.Tests
             string[] messages = { "留言 1", "留言 2", "留言 3" };
             foreach (string message in messages) alice.SendMessage("bob", "alice", message);
             Assert.True(SpinWait.SpinUntil(() => Server.RuntimeData.Contains("bob") && Server.RuntimeData["bob"].Objs.Count == 3, 5000));
+            PluginMessageEventArgs plugin = new PluginMessageEventArgs();
+            plugin.ParserFlag = "Notes";
+            plugin.MessageBuffer = new byte[] { 7 };
+            Server.RuntimeData["bob"].Objs.Insert(0, plugin);
+
+            //密码不对的请求拿不到留言
+            EasyClient stranger = Host.Connect(server);
+            Events strangerEvents = Host.ListenForTalk(stranger);
+            stranger.Send(new MessageFormat().GetOfflineMessage("bob", "wrong"));
+            Assert.True(strangerEvents.None());
 
             EasyClient bob = Host.Login(server, "bob");
             Events events = Host.ListenForTalk(bob);
+            Events plugins = new Events();
+            bob.ReceivedMessageEvent += (s, e) => plugins.Add(e);
             bob.Send(new MessageFormat().GetOfflineMessage("bob", "pw"));
             string[] received = messages.Select(m => events.Next<TalkMessageEventArgs>().Message).OrderBy(m => m).ToArray();
             Assert.Equal(messages, received);
+            Assert.Equal(new byte[] { 7 }, plugins.Next<MessageEventArgs>().Buffer);
+            bob.Send(new MessageFormat().GetOfflineMessage("bob", "pw"));
+            Assert.True(plugins.None());
             server.Stop(NETAgreement.TCP);
         }
 
@@ -156,6 +181,16 @@ namespace EasySocket.Tests
             client.StartListen();
             listener.AcceptSocket().Close();
             Assert.Equal("连接意外中断，请检查网络是否通畅。", errors.Next<string>());
+            //应用自己的线程里写失败：拿到错误码，线程不被中止
+            ErrorType[] results = new ErrorType[2];
+            Thread application = new Thread(() =>
+            {
+                SpinWait.SpinUntil(() => (results[0] = client.SendMessage("bob", "alice", "在吗")) == ErrorType.无法连接, 5000);
+                SpinWait.SpinUntil(() => (results[1] = client.SendMessageByPlugin("Notes", new byte[1])) == ErrorType.无法连接, 5000);
+            });
+            application.Start();
+            application.Join();
+            Assert.Equal(new[] { ErrorType.无法连接, ErrorType.无法连接 }, results);
             listener.Stop();
         }
 
@@ -223,6 +258,15 @@ namespace EasySocket.Tests
             Assert.Equal(MessageType.解析器拒绝解析, types.Next<MessageType>());
             client.ParserRejectedLanding();
             Assert.Equal(MessageType.解析器拒绝登录, types.Next<MessageType>());
+
+            //再发一次不再多开侦听线程：连接断开时只报一次
+            Events errors = new Events();
+            alice.ConnectError += (s, message) => errors.Add(message);
+            Assert.Equal(ErrorType.None, alice.SendMessageByPlugin("Notes", new byte[] { 6 }));
+            Assert.Equal(new byte[] { 6 }, received.Next<MessageEventArgs>().Buffer);
+            client.Socket.Shutdown(SocketShutdown.Both);
+            errors.Next<string>();
+            Assert.True(errors.None());
             server.Stop(NETAgreement.TCP);
         }
 

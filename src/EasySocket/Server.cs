@@ -158,6 +158,7 @@ namespace EasySocket
                 User user = AllUsers[e.SendTo];
                 if (user.IsOnline == true)
                 {
+                    lock (ClientSocketList)
                     if (ClientSocketList.ContainsKey(user.LoginName))
                     {
                         ClientInfo clients=ClientSocketList[user.LoginName];
@@ -287,6 +288,7 @@ namespace EasySocket
                 string name = (string)allFriend[i];
                 if (name == UserName)
                     continue;
+                lock (ClientSocketList)
                 if (ClientSocketList.ContainsKey(name))
                 {
                     client = ClientSocketList[name];
@@ -317,6 +319,7 @@ namespace EasySocket
         /// <param name="MessageBuffer">消息数据包</param>
         private void Client_TransmittedMessage(string SendTo, byte[] MessageBuffer)
         {
+            lock (ClientSocketList)
             if (ClientSocketList.ContainsKey(SendTo))
             {
                 ClientInfo client = ClientSocketList[SendTo];
@@ -328,6 +331,7 @@ namespace EasySocket
         /// </summary>
         private void Client_talkMessage(object sender, TalkMessageEventArgs e)
         {
+            lock (ClientSocketList)
             if (ClientSocketList.ContainsKey(e.SendTo))
             {
                 ClientInfo client = ClientSocketList[e.SendTo];
@@ -335,6 +339,7 @@ namespace EasySocket
             }
             else
             {
+                lock (RuntimeData)
                 if (RuntimeData.Contains(e.SendTo))
                 {          
                     RuntimeData[e.SendTo].Objs.Add(e);
@@ -364,6 +369,7 @@ namespace EasySocket
             user.localAddress = client.localAddress;
             user.IsOnline = true;
             NotificationFriend(user.LoginName, user.Host, user.localAddress, NotificationType.好友上线);
+            lock (ClientSocketList)
             if (!ClientSocketList.ContainsKey(e.user))
             {
                 ClientSocketList.Add(e.user, (ClientInfo)sender);
@@ -378,6 +384,7 @@ namespace EasySocket
             User user = AllUsers[e.user];
             user.IsOnline = false;
             NotificationFriend(user.LoginName, "", "", NotificationType.好友下线);
+            lock (ClientSocketList)
             if (ClientSocketList.ContainsKey(e.user))
             {
                 ClientSocketList.Remove(e.user);
@@ -395,6 +402,7 @@ namespace EasySocket
             {
                 user.IsOnline = false;
                 NotificationFriend(user.LoginName, "", "", NotificationType.好友下线);
+                lock (ClientSocketList)
                 if (ClientSocketList.ContainsKey(client.User))
                 {
                     ClientSocketList.Remove(client.User);
@@ -437,6 +445,8 @@ namespace EasySocket
         private void Client_OfflineMessageEvent(object sender, MessageEventArgs e)
         {
             ClientInfo client = (ClientInfo)sender;
+            lock (ClientSocketList)
+            lock (RuntimeData)
             if (RuntimeData.Contains(e.user))
             {
                 BasesClass nc = RuntimeData[e.user];
@@ -450,6 +460,7 @@ namespace EasySocket
                             MessageFormat mf = new MessageFormat();
                             byte[] msgBuf = mf.FormatPluginMessage(plugin.ParserFlag, plugin.MessageBuffer);
                             client.Send(msgBuf);
+                            nc.Objs.RemoveAt(i);
                         }
                     }
                     else if (nc.Objs[i].GetType().Name == "TalkMessageEventArgs")
@@ -550,7 +561,7 @@ namespace EasySocket
         {
             User user;
             user = AllUsers[UserName];
-            if (UserMappings.ContainsKey(UserName)) user.UserMapping = UserMappings[UserName];
+            if (user != null && UserMappings.ContainsKey(UserName)) user.UserMapping = UserMappings[UserName];
             if (user == null) return null;
             Users tempUsers = new Users();
             tempUsers.Add(user);

@@ -29,6 +29,7 @@ namespace EasySocket
                 }
                 catch (Exception)
                 {
+                    _tcpc.Close();
                     return null;
                 }
                 return _tcpc;

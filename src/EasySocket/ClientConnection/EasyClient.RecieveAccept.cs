@@ -25,13 +25,8 @@ namespace EasySocket
                     byte[] recieveBuffer = new byte[maxBufferSize];
                     try
                     {
-                        int received = 0, count;
                         lock (_nws) //可能有多个侦听线程，一帧只由一个线程读
-                        do //先读4字节帧头，再只读该帧的其余部分
-                        {
-                            if ((count = _nws.Read(recieveBuffer, received, (received < 4 ? 4 : Math.Min(BitConverter.ToInt32(recieveBuffer, 0) + 4, recieveBuffer.Length)) - received)) == 0) throw new SocketException((int)SocketError.ConnectionReset);
-                            received += count;
-                        } while (received < 4 || received < Math.Min(BitConverter.ToInt32(recieveBuffer, 0) + 4, recieveBuffer.Length));
+                        ReadFrame(recieveBuffer);
                     }
                     catch
                     {
@@ -118,6 +113,21 @@ namespace EasySocket
             }
         }
 
+        /// <summary>
+        /// 读一帧：先读4字节帧头，再只读该帧的其余部分；超出缓冲区的帧尾读出丢弃，不当作下一帧
+        /// </summary>
+        private void ReadFrame(byte[] buffer)
+        {
+            int received = 0, count;
+            do
+            {
+                if ((count = _nws.Read(buffer, received, (received < 4 ? 4 : Math.Min(BitConverter.ToInt32(buffer, 0) + 4, buffer.Length)) - received)) == 0) throw new SocketException((int)SocketError.ConnectionReset);
+                received += count;
+            } while (received < 4 || received < Math.Min(BitConverter.ToInt32(buffer, 0) + 4, buffer.Length));
+            for (int rest = BitConverter.ToInt32(buffer, 0) + 4 - received; rest > 0; rest -= count)
+                if ((count = _nws.Read(new byte[Math.Min(rest, buffer.Length)], 0, Math.Min(rest, buffer.Length))) == 0) throw new SocketException((int)SocketError.ConnectionReset);
+        }
+
         public event ParserMessageEventHander ParserMessageEvent;
         protected virtual void OnParserMessageEvent(EasySocket.TalkEnum.MessageType Type)
         {
@@ -157,13 +167,12 @@ namespace EasySocket
                 try
                 {
                     _nws.Write(bufferFormat, 0, bufferFormat.Length);
-                    StartListen(); //发送后开启侦听
+                    if (ClientThread == null || !ClientThread.IsAlive) StartListen(); //发送后开启侦听，已在侦听则不再开
                     return TalkEnum.ErrorType.None;
                 }
                 catch
                 {
                     OnConnectError("连接意外中断，请检查网络是否通畅。");
-                    Thread.CurrentThread.Abort();
                     return TalkEnum.ErrorType.无法连接;
                 }
             }
@@ -213,7 +222,6 @@ namespace EasySocket
                         catch
                         {
                             OnConnectError("连接意外中断，请检查网络是否通畅。");
-                            Thread.CurrentThread.Abort();
                             return TalkEnum.ErrorType.无法连接;
                         }
                     }
@@ -229,7 +237,6 @@ namespace EasySocket
                     catch 
                     {
                         OnConnectError("连接意外中断，请检查网络是否通畅。");
-                        Thread.CurrentThread.Abort();
                         return TalkEnum.ErrorType.无法连接;
                     }
                 }

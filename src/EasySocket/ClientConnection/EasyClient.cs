@@ -16,7 +16,7 @@ namespace EasySocket
             {
                 _nws.Write(bufferFormat, 0, bufferFormat.Length);
                 byte[] buffer = new byte[1024];
-                _nws.Read(buffer, 0, buffer.Length);
+                ReadFrame(buffer);
 
 
                 format.MessageParser(buffer, false);
@@ -39,7 +39,7 @@ namespace EasySocket
             {
                 _nws.Write(bufferFormat, 0, bufferFormat.Length);
                 byte[] buffer = new byte[1024];
-                _nws.Read(buffer, 0, buffer.Length);
+                ReadFrame(buffer);
                 format.MessageParser(buffer, false);
             }
             catch (Exception)
@@ -67,7 +67,7 @@ namespace EasySocket
             {
                 _nws.Write(bufferFormat, 0, bufferFormat.Length);
                 byte[] buffer = new byte[65535];
-                _nws.Read(buffer, 0, buffer.Length);
+                ReadFrame(buffer);
 
                 format.MessageParser(buffer, false);
                 buffer = null;
@@ -107,7 +107,7 @@ namespace EasySocket
             {
                 _nws.Write(bufferFormat, 0, bufferFormat.Length);
                 byte[] buffer = new byte[655350];
-                _nws.Read(buffer, 0, buffer.Length);
+                ReadFrame(buffer);
                 format.MessageParser(buffer, false);
                 buffer = null;
                 Users users = new Users();
@@ -141,7 +141,7 @@ namespace EasySocket
             {
                 _nws.Write(bufferFormat, 0, bufferFormat.Length);
                 byte[] buffer = new byte[655350];
-                _nws.Read(buffer, 0, buffer.Length);
+                ReadFrame(buffer);
                 format.MessageParser(buffer, false);
                 buffer = null;
                 Works works = new Works();
