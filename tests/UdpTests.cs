@@ -40,10 +40,17 @@ namespace EasySocket.Tests
             bob.StartListen();
 
             sender.ServerPort = server.UDPort;
+            //缺少字段的申请被丢弃，解析线程不抛出异常
+            Events crashes = new Events();
+            UnhandledExceptionEventHandler crashed = (s, e) => crashes.Add(e.ExceptionObject);
+            AppDomain.CurrentDomain.UnhandledException += crashed;
+            sender.Send(MessageFormat.EncryptDES(new MessageFormat().Format("RCU", "", "alice"), "KEY_HERE"), "127.0.0.1", server.UDPort.ToString());
             sender.RequestChannel("bob", "alice");
             UDPmessage request = events.Next<UDPmessage>();
             Assert.Equal(new[] { "alice", "bob", "127.0.0.1", sender.Port.ToString() },
                 new[] { request.SendBy, request.SendTo, request.IpAdderss, request.UDPPort });
+            AppDomain.CurrentDomain.UnhandledException -= crashed;
+            Assert.True(crashes.None());
             server.Stop(NETAgreement.UDP);
             server.Stop(NETAgreement.TCP);
         }
@@ -61,6 +68,20 @@ namespace EasySocket.Tests
 
             receiver.SendMessage(Message("bob", "alice", sender, "你也好"));
             Assert.Equal("你也好", replies.Next<TalkMessageEventArgs>().Message);
+
+            //两处来的消息挨着到达，各记各的来源端口
+            EasyUDP third = new EasyUDP("127.0.0.1", 0);
+            for (int i = 0; i < 20; i++)
+            {
+                sender.SendMessage(Message("alice", "bob", receiver, "甲"));
+                third.SendMessage(Message("carol", "bob", receiver, "乙"));
+            }
+            for (int i = 0; i < 40; i++)
+            {
+                TalkMessageEventArgs e = events.Next<TalkMessageEventArgs>();
+                Assert.Equal((e.SendBy == "alice" ? sender : third).Port.ToString(), e.Port);
+            }
+            third.Stop();
         }
 
         [Fact]
@@ -70,7 +91,15 @@ namespace EasySocket.Tests
             string text = new string(Enumerable.Range(0, 1035).Select(i => (char)random.Next(0x4E00, 0x9FFF)).ToArray());
             Assert.Equal(2048, MessageFormat.Compress(Encoding.Unicode.GetBytes(text)).Length);
             Events frames = new Events();
-            sender.TransmittedMessage += (sendTo, buffer) => frames.Add(buffer);
+            sender.TransmittedMessage += (sendTo, buffer) => frames.Add(new object[] { sendTo, buffer });
+            string[] End() //结束帧：接收者、分段数、Key、发送者
+            {
+                object[] frame = frames.Next<object[]>();
+                MessageFormat end = new MessageFormat();
+                Assert.True(end.MessageParser((byte[])frame[1], false));
+                Assert.Equal(MessageType.数据传输完成, end.MegType);
+                return new[] { (string)frame[0] }.Concat(end.Message.Split('|')).ToArray();
+            }
             receiver.TalkMessage += (s, e) => events.Add(e);
 
             Assert.Equal(ErrorType.None, sender.SendMessage(Message("carol", "bob", receiver, text)));
@@ -79,17 +108,23 @@ namespace EasySocket.Tests
             Assert.True(chunks[3].IsEnd);
             byte[] joined = chunks.SelectMany(c => c.MsgBuffer).ToArray();
             Assert.Equal(text, Encoding.Unicode.GetString(MessageFormat.Decompress(joined, chunks[3].BufferSize)));
-            MessageFormat end = new MessageFormat();
-            Assert.True(end.MessageParser(frames.Next<byte[]>(), false));
-            Assert.Equal(MessageType.数据传输完成, end.MegType);
-            string[] parts = end.Message.Split('|');
-            Assert.Equal(new[] { "4", "carol" }, new[] { parts[0], parts[2] });
+            string[] parts = End();
+            Assert.Equal(new[] { "bob", "4", "carol" }, new[] { parts[0], parts[1], parts[3] });
 
-            receiver.Send(new MessageFormat().FormatResendData(parts[1], "1|3|"), "127.0.0.1", sender.Port.ToString());
+            receiver.Send(new MessageFormat().FormatResendData(parts[2], "1|3|"), "127.0.0.1", sender.Port.ToString());
             TalkMessageEventArgs[] resent = { events.Next<TalkMessageEventArgs>(), events.Next<TalkMessageEventArgs>() };
             Assert.Equal(new[] { 1, 3 }, resent.Select(c => c.Index).OrderBy(i => i));
             Assert.All(resent, c => Assert.Equal(chunks[c.Index].MsgBuffer, c.MsgBuffer));
+            Assert.Equal("bob", End()[0]);
+            //不是有效分段号的重发请求只回结束帧
+            receiver.Send(new MessageFormat().FormatResendData(parts[2], "x|9|"), "127.0.0.1", sender.Port.ToString());
+            End();
             Assert.True(events.None());
+
+            //同一秒内发出的两条长消息各有各的 Key
+            sender.SendMessage(Message("carol", "bob", receiver, text));
+            sender.SendMessage(Message("carol", "bob", receiver, text));
+            Assert.NotEqual(End()[2], End()[2]);
         }
 
         [Fact]

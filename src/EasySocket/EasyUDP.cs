@@ -91,6 +91,7 @@ namespace EasySocket
             try
             {
                 IsStop = true;
+                UDPHeartbeat.Stop();
                 UDPth.Abort();
                 UDP.Close();
                 return true;
@@ -153,7 +154,7 @@ namespace EasySocket
                     }
                     catch
                     {
-
+                        UDP.Close();
                     }
                 }
                 if (!ok)
@@ -187,7 +188,9 @@ namespace EasySocket
         /// </summary>
         private void UDPHeartbeat_Elapsed(object sender, ElapsedEventArgs e)
         {
-            foreach (UDPmessage m in UDPmessageList.Values)
+            List<UDPmessage> list;
+            lock (UDPmessageList) list = new List<UDPmessage>(UDPmessageList.Values);
+            foreach (UDPmessage m in list)
             {
                 SendHeartbeat(m.SendBy, m.IpAdderss, m.UDPPort);
                 Thread.Sleep(200);
@@ -278,8 +281,8 @@ namespace EasySocket
                 flag++;
 
             }
-            Key = DateTime.Now.ToString();
-            MessageList.Add(Key, e);
+            Key = Guid.NewGuid().ToString("N").Substring(0, 20);
+            lock (MessageList) MessageList.Add(Key, e);
             byte[] dataBytes;
 
             IPEndPoint iep1 = new IPEndPoint(IPAddress.Parse(udpMessage.IpAdderss), int.Parse(udpMessage.UDPPort));
@@ -310,10 +313,11 @@ namespace EasySocket
         public void ResendData(string key, string msg)
         {
 
-            if (MessageList.ContainsKey(key))
+            SendMessageArge e;
+            lock (MessageList) MessageList.TryGetValue(key, out e);
+            if (e != null)
             {
 
-                SendMessageArge e = MessageList[key];
                 byte[] MsgBuffer = e.Buf;
 
                 msg = msg.TrimEnd('|');
@@ -344,7 +348,8 @@ namespace EasySocket
 
                 for (int j = 0; j < flags.Length; j++)
                 {
-                    int i = int.Parse(flags[j]);
+                    int i;
+                    if (!int.TryParse(flags[j], out i) || i < 0 || i >= flag) continue; //不是有效的分段号则跳过
                     if (i == flag - 1)
                     {
                         dataBytes = f.FormatTalk(udpMessage.SendTo, udpMessage.SendBy, key, f.GetBytes(MsgBuffer, i * maxsize, yushu > 0 ? yushu : maxsize), Size, i, true);
@@ -358,7 +363,7 @@ namespace EasySocket
                 }
                 byte[] endmsg = f.FormatTransmissionDataEND(e.udpMessage.SendBy, key, flag);
 
-                OnTransmittedMessage(e.udpMessage.SendBy, endmsg);
+                OnTransmittedMessage(e.udpMessage.SendTo, endmsg);
             }
         }
 
@@ -424,6 +429,7 @@ namespace EasySocket
                     case TalkEnum.MessageType.申请UDP通道:
 
                         string[] temp = message.Message.Split('|');
+                        if (temp.Length < 2) break; //缺少字段的包丢弃
                         UDPmessage udpMessage1 = new UDPmessage();
                         udpMessage1.SendBy = temp[0];
                         udpMessage1.SendTo = temp[1];
@@ -432,6 +438,7 @@ namespace EasySocket
                         udpMessage1.UDPPort = iep.Port.ToString();
                         udpMessage1.IsServer = true;
                         udpMessage1.message = message.Message;
+                        lock (UDPmessageList)
                         if (!UDPmessageList.ContainsKey(udpMessage1.SendBy + udpMessage1.SendTo))
                         {
                             UDPmessageList.Add(udpMessage1.SendBy + udpMessage1.SendTo, udpMessage1);
@@ -441,6 +448,7 @@ namespace EasySocket
                         break;
                     case TalkEnum.MessageType.回复UDP地址:
                         string[] temp3 = message.Message.Split('|');
+                        if (temp3.Length < 2) break; //缺少字段的包丢弃
                         UDPmessage udpMessage3 = new UDPmessage();
                         udpMessage3.SendBy = temp3[0];
                         udpMessage3.SendTo = temp3[1];
@@ -455,6 +463,7 @@ namespace EasySocket
                         udpMessage2.IpAdderss = iep.Address.ToString();
                         udpMessage2.UDPPort = iep.Port.ToString();
 
+                        lock (UDPmessageList)
                         if (!UDPmessageList.ContainsKey(udpMessage2.SendBy))
                         {
                             UDPmessageList.Add(udpMessage2.SendBy, udpMessage2);
@@ -529,9 +538,10 @@ namespace EasySocket
                     msgBuffer = UDP.Receive(ref iep);
                 }
                 catch { continue; }
+                IPEndPoint from = iep; //每个解析线程用自己的来源地址，下一次接收会改写 iep
                 Thread th = new Thread(new ThreadStart(delegate()
                 {
-                    ParserMessage(msgBuffer, iep);
+                    ParserMessage(msgBuffer, from);
                 }));
                 th.Start();
             }
