@@ -15,7 +15,7 @@ namespace EasySocket.Base
 	///  将userlist对象进行序列化，存储到磁盘
 	///  userList.Serializable();
 	///  远程端可从磁盘恢复这个userlist对象
-	///  BisAbilitiesList ret=(BisAbilitiesList)ret.UnSerializable() 
+	///  BasesCollections ret=(BasesCollections)ret.UnSerializable() 
 	///  可以使用内存流传输相应MemoryStream(Mstream)与unSerializable(Mstream)
 	///  使用Object的克隆 this.Clone()
 	/// </example>

@@ -1303,12 +1303,12 @@ namespace EasySocket
                 Command command = new Command();
                 command.strCommand = mc1[0].Groups["Command"].ToString();
                 string[] FlagName = new string[10];
-                string[] FalgMessages = new string[10];
+                string[] FlagMessages = new string[10];
                 int index1 = 0;
                 MatchCollection mc2 = reg2.Matches(CommandBuf[i]);
                 foreach (Match c1 in mc2)
                 {
-                    FalgMessages[index1++] = c1.ToString();
+                    FlagMessages[index1++] = c1.ToString();
                 }
                 index1 = 0;
                 MatchCollection mc3 = reg4.Matches(CommandBuf[i]);
@@ -1318,10 +1318,10 @@ namespace EasySocket
                 }
                 for (int i1 = 0; i1 < index1; i1++)
                 {
-                    Flag falg = new Flag();
-                    falg.strFlag = FlagName[i1];
-                    falg.Message = FalgMessages[i1];
-                    command.FlagList.Add(falg.strFlag, falg);
+                    Flag flag = new Flag();
+                    flag.strFlag = FlagName[i1];
+                    flag.Message = FlagMessages[i1];
+                    command.FlagList.Add(flag.strFlag, flag);
                 }
                 CommandList.Add(command.strCommand, command);
             }

@@ -24,8 +24,8 @@ namespace EasySocket
         {
             String HostName = Dns.GetHostName(); //得到主机名
             IPHostEntry IpEntry = Dns.GetHostByName(HostName);
-            IPAddress funicular = IpEntry.AddressList[0];
-            return funicular.ToString();
+            IPAddress localIP = IpEntry.AddressList[0];
+            return localIP.ToString();
         }
     }
 }
