@@ -441,8 +441,7 @@ namespace EasySocket
 
                 case "TRA":
                     this.MegType = TalkEnum.MessageType.转发;
-                    byte[] SendTobuf = new byte[40];
-                    SendTobuf = GetBytes(DecryptBuf, 6, 40);
+                    byte[] SendTobuf = GetBytes(DecryptBuf, 6, 40);
                     this.Message = System.Text.Encoding.Unicode.GetString(SendTobuf).TrimEnd('\u0000');
                     SendTobuf = null;
                     this.BinaryBuffer = new byte[BufSize - (40 + 6 + 10)];
@@ -451,18 +450,15 @@ namespace EasySocket
 
                 case "END":
                     this.MegType = TalkEnum.MessageType.数据传输完成;
-                    byte[] countBuf = new byte[4];
-                    countBuf = GetBytes(DecryptBuf, 6, 4);
+                    byte[] countBuf = GetBytes(DecryptBuf, 6, 4);
                     int Count = BitConverter.ToInt32(countBuf, 0);
                     this.Message = Count.ToString();
                     countBuf = null;
-                    byte[] sn = new byte[40];
-                    sn = GetBytes(DecryptBuf, 6 + 4, 40);
+                    byte[] sn = GetBytes(DecryptBuf, 6 + 4, 40);
                     string key = System.Text.Encoding.Unicode.GetString(sn).TrimEnd('\u0000');
                     this.Message += ("|" + key);
                     sn = null;
-                    byte[] sen = new byte[40];
-                    sen = GetBytes(DecryptBuf, 6 + 4 + 40, 40);
+                    byte[] sen = GetBytes(DecryptBuf, 6 + 4 + 40, 40);
                     string sendby = System.Text.Encoding.Unicode.GetString(sen).TrimEnd('\u0000');
                     this.Message += ("|" + sendby);
                     sen = null;
@@ -470,13 +466,11 @@ namespace EasySocket
 
                 case "RED":
                     this.MegType = TalkEnum.MessageType.重发数据;
-                    byte[] keyBuf = new byte[40];
-                    keyBuf = GetBytes(DecryptBuf, 6, 40);
+                    byte[] keyBuf = GetBytes(DecryptBuf, 6, 40);
                     key = System.Text.Encoding.Unicode.GetString(keyBuf).TrimEnd('\u0000');
                     this.Message = key;
                     keyBuf = null;
-                    byte[] NumberBuf = new byte[40];
-                    NumberBuf = GetBytes(DecryptBuf, 6 + 40, BufSize - (40 + 6 + 10));
+                    byte[] NumberBuf = GetBytes(DecryptBuf, 6 + 40, BufSize - (40 + 6 + 10));
                     string Number = System.Text.Encoding.Unicode.GetString(NumberBuf).TrimEnd('\u0000');
                     this.Message += ("," + Number);
                     NumberBuf = null;

@@ -372,7 +372,7 @@ namespace EasySocket
             lock (ClientSocketList)
             if (!ClientSocketList.ContainsKey(e.user))
             {
-                ClientSocketList.Add(e.user, (ClientInfo)sender);
+                ClientSocketList.Add(e.user, client);
             }
             OnUserLogin(sender, e);
         }

@@ -46,7 +46,7 @@ namespace EasySocket.Object
 				IFormatter serializer=new BinaryFormatter();
 				serializer.Binder=new EasySocket.Base.BasesBinder();
 				ms.Position=0;
-				return (object)(serializer.Deserialize(ms));
+				return serializer.Deserialize(ms);
 			}
 			catch
 			{
